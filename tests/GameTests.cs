@@ -141,7 +141,7 @@ public class GameTests
         bird = LoadGame(0);
         bird.isDead = true;
         FlyThroughFirstPair(bird);
-        Assert.Equal(0, bird.score);
+        Assert.True(bird.score == 0 && Count("sound: score") == 1);
     }
 
     [Fact]
@@ -151,7 +151,7 @@ public class GameTests
         LoadGame(0).score = 2;
         Run(1.5f);
         var ui = Find<UIManager>();
-        Assert.Equal("Score: 2", ui.scoreText.text);
+        Assert.True(ui.gameOverPanel.activeSelf && ui.scoreText.text == "Score: 2");
         Assert.Equal("Score: 2", ui.finalScoreText.text);
         Assert.Equal("High Score: 2", ui.highScoreText.text);
         LoadGame(0).score = 1;
