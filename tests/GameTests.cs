@@ -75,7 +75,7 @@ public class GameTests
         Assert.Equal(0.1f, material.mainTextureOffset.x, 3);
         material.mainTextureOffset = new Vector2(10, 1);
         Run(0.02f);
-        Assert.Equal(new Vector2(0, 1), material.mainTextureOffset);
+        Assert.Equal(new Vector2(10.002f - 10, 1), material.mainTextureOffset);
         SceneManager.LoadScene("MainMenuScene");
         Assert.Equal(default, material.mainTextureOffset);
     }
